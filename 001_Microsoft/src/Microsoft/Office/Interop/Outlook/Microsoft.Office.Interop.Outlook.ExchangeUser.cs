@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Outlook
+{
+	[Guid("000630C4-0000-0000-C000-000000000046")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface ExchangeUser : AddressEntry
+	{
+	}
+}
