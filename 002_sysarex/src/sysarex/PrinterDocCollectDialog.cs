@@ -742,11 +742,13 @@ namespace sysarex
             // 
             resources.ApplyResources(this.m_mainmenu_up, "m_mainmenu_up");
             this.m_mainmenu_up.Name = "m_mainmenu_up";
+            this.m_mainmenu_up.Click += new System.EventHandler(this.OnDcumentUp);
             // 
             // m_mainmenu_down
             // 
             resources.ApplyResources(this.m_mainmenu_down, "m_mainmenu_down");
             this.m_mainmenu_down.Name = "m_mainmenu_down";
+            this.m_mainmenu_down.Click += new System.EventHandler(this.OnDocumentDown);
             // 
             // toolStripSeparator1
             // 
@@ -787,6 +789,7 @@ namespace sysarex
             // 
             resources.ApplyResources(this.m_mainmenu_send, "m_mainmenu_send");
             this.m_mainmenu_send.Name = "m_mainmenu_send";
+            this.m_mainmenu_send.Click += new System.EventHandler(this.OnSend);
             // 
             // toolStripSeparator3
             // 
@@ -862,12 +865,14 @@ namespace sysarex
             resources.ApplyResources(this.m_menu_up, "m_menu_up");
             this.m_menu_up.Image = global::sysarex.Properties.Resources.up_16;
             this.m_menu_up.Name = "m_menu_up";
+            this.m_menu_up.Click += new System.EventHandler(this.OnDcumentUp);
             // 
             // m_menu_down
             // 
             resources.ApplyResources(this.m_menu_down, "m_menu_down");
             this.m_menu_down.Image = global::sysarex.Properties.Resources.down_16;
             this.m_menu_down.Name = "m_menu_down";
+            this.m_menu_down.Click += new System.EventHandler(this.OnDocumentDown);
             // 
             // toolStripSeparator8
             // 
