@@ -72,7 +72,7 @@ namespace sysarex
 
         public SysaRexApplicationContext(int RegisterInterval)
         {
-            InitializeSysaRexContext(300000);
+            InitializeSysaRexContext(RegisterInterval);
         }
         private void InitializeSysaRexContext(int RegisterInterval)
         {
@@ -213,7 +213,16 @@ namespace sysarex
 
         private void UpdateEventsSecurity(EventWaitHandle eventhandle)
         {
-            EventWaitHandleSecurity securitySettings = eventhandle.GetAccessControl();
+            EventWaitHandleSecurity securitySettings;
+            try
+            {
+                securitySettings = eventhandle.GetAccessControl();
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No access control for events on this host (Mono): the event keeps its default security.
+                return;
+            }
             System.Security.AccessControl.EventWaitHandleAccessRule rule = new System.Security.AccessControl.EventWaitHandleAccessRule(
                 new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null),
                 System.Security.AccessControl.EventWaitHandleRights.FullControl,

@@ -4,7 +4,6 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management.Instrumentation;
 using System.Security.Policy;
 
 namespace sysarex
@@ -14,7 +13,8 @@ namespace sysarex
         private SQLiteConnection m_connection;
         public SysaRexQueue(string QueueFolderPath)
         {
-            string dbPath = QueueFolderPath + "\\omtrayqueue.bin";
+            // SQLite takes the path as it is, with no backslash mapping on Mono.
+            string dbPath = System.IO.Path.Combine(QueueFolderPath, "omtrayqueue.bin");
             m_connection = new SQLiteConnection(dbPath, storeDateTimeAsTicks: true);
             InitializeDatabase();
         }

@@ -122,9 +122,10 @@ namespace BrareMex.Tools
 
             String path = GetFullPathWithoutExtension(Filename);
 
-            if (path.Contains("\\"))
+            // A path on Mono has slashes.
+            if (path.Contains("\\") || path.Contains("/"))
             {
-                String[] split = path.Split(new string[] { "\\" }, StringSplitOptions.None);
+                String[] split = path.Split(new string[] { "\\", "/" }, StringSplitOptions.None);
 
                 return split[split.Length - 1];
             }
