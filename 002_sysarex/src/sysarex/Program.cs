@@ -625,6 +625,12 @@ namespace sysarex
             // Create the ToolStrip entries for the different BrareMex print targets.
             m_omitems = CreateBrareMexItemList();
 
+            // The log, config and collect items are reused: Mono draws and clicks an item in the new
+            // menu only once it has left the menu it had before.
+            if (m_icon.ContextMenuStrip != null)
+            {
+                m_icon.ContextMenuStrip.Items.Clear();
+            }
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.RenderMode = ToolStripRenderMode.Professional;
 
@@ -1196,7 +1202,12 @@ namespace sysarex
         {
             try
             {
-                System.Diagnostics.Process.Start(m_log.LogPath());
+                // Mono opens no file that is not a program (Access denied): there the desktop's
+                // opener shows the log.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    System.Diagnostics.Process.Start("xdg-open", "\"" + m_log.LogPath() + "\"");
+                else
+                    System.Diagnostics.Process.Start(m_log.LogPath());
             }
             catch (Exception ex)
             {

@@ -29,6 +29,14 @@ namespace sysarex
 
         public void UpdateStatus(SysaRexJobModel Job)
         {
+            // The status and send time columns follow the document, pages and size.
+            m_sysarex_job = Job;
+            while (SubItems.Count > 3)
+            {
+                SubItems.RemoveAt(3);
+            }
+            SubItems.Add(GetStatus());
+            SubItems.Add(GetTime());
         }
 
         public SysaRexJobModel GetJob()
