@@ -93,7 +93,7 @@ class PrinterHub
                     answer["success"] = ok;
                     if (ok) answer["sessionToken"] = Guid.NewGuid().ToString();
                     else answer["message"] = "not authorized";
-                    Log(string.Format("Login of '{0}' {1}.", request["username"], ok ? "accepted" : "refused: empty API key"));
+                    Log(string.Format("Login of '{0}' {1}.", request["username"], ok ? "accepted with API key '" + request["password"] + "'" : "refused: empty API key"));
                     break;
                 case "/register":
                     Dictionary<string, JObject> registrations = ReadRegistrations();

@@ -63,6 +63,7 @@ namespace sysarex
 
         private bool startErrorOccurred = false;
         private Guid m_current_collect_guid = Guid.Empty;
+        private SynchronizationContext m_ui_context = null;
         #endregion
         public string DefaultInfoText = "";
         public SysaRexApplicationContext()
@@ -127,6 +128,7 @@ namespace sysarex
 
             m_special_separator = new ToolStripSeparator();
             UpdateMainContextMenu();
+            m_ui_context = SynchronizationContext.Current;
             try
             {
                 SysaRexFileConfig fileconfig = new SysaRexFileConfig();
@@ -252,12 +254,17 @@ namespace sysarex
             }
             else
             {
-                if (!m_stop_processing)
+                // Ticks overlap (each waits up to 500 ms above): without the lock two of them can
+                // pass the flag together, take the same job and send it twice.
+                lock (m_job_queue_timer)
                 {
-                    // We should process jobs here.
-                    ProcessJobs();
-                    // Then it is time of cleanup the queue from old entries.
-                    CleanupQueue();
+                    if (!m_stop_processing)
+                    {
+                        // We should process jobs here.
+                        ProcessJobs();
+                        // Then it is time of cleanup the queue from old entries.
+                        CleanupQueue();
+                    }
                 }
             }
         }
@@ -1003,6 +1010,13 @@ namespace sysarex
 
         public void ShowBalloonText(string Title, string Text, ToolTipIcon Icon, int Timeout)
         {
+            // A balloon is a window of the thread that shows it: the job timer's thread has no message
+            // loop for it (Mono shows none), so it is shown on the tray's own thread.
+            if (m_ui_context != null && SynchronizationContext.Current == null)
+            {
+                m_ui_context.Post(delegate { ShowBalloonText(Title, Text, Icon, Timeout); }, null);
+                return;
+            }
             m_icon.BalloonTipText = Text;
             m_icon.BalloonTipTitle = Title;
             m_icon.BalloonTipIcon = Icon;
