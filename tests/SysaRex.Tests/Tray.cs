@@ -105,7 +105,8 @@ public class Tray : IDisposable
             Version = 1,
             FilePath = pdf,
             SourceFileName = Path.GetFileName(pdf),
-            Cmd = new { Receiver = receivers, Pages = 1, Parts = 1, Parameters = new { Subject = "Test", UserName = "tester" } }
+            Cmd = new { Receiver = receivers, Pages = 1, Parts = 1, Parameters = new { Subject = "Test", UserName = "tester" } },
+            Trace = new { EmbCmds = new { Receiver = receivers } }
         };
         using (HttpClient client = new HttpClient())
         {

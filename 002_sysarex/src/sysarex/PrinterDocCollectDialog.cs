@@ -589,8 +589,10 @@ namespace sysarex
 
         /// <summary>
         /// Removes duplicate addresses from the field, using the split pieces as they stand with
-        /// surrounding spaces kept, and joins them with "; ". It then stores that receiver string
-        /// and the picker's send time in every listed job and saves each one to the queue.
+        /// surrounding spaces kept, and joins them with "; ". It then stores that receiver string,
+        /// the picker's send time and the row's position as CollectionOrdering in every listed job
+        /// and saves each one to the queue, so that a job that came in after a move is merged where
+        /// the list shows it.
         /// </summary>
         private void SyncJobs()
         {
@@ -614,6 +616,7 @@ namespace sysarex
                 SysaRexJobModel job = item.GetJob();
                 job.Receiver = addressString;
                 job.SendTime = m_sendtime.Value;
+                job.CollectionOrdering = item.Index;
                 m_omtrayqueue.UpdateJob(job);
             }
         }
