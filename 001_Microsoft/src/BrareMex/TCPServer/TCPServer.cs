@@ -120,6 +120,7 @@ namespace BrareMex.TCPServer
                         }
                         Byte[] ack = Encoding.UTF8.GetBytes("{ \"Status\": 0 }");
                         stream.Write(ack, 0, ack.Length);
+                        client.Close();
                         param.addintcpserver.SetTextReception(data);
                     }
                     catch (SocketException e)

@@ -120,7 +120,7 @@ namespace BrareMex.Outlook.AddIn
             
             // Try to generate the addin's registry entries.
             string sLocation = this.GetType().Assembly.Location;
-            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(@"\"));
+            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(Path.DirectorySeparatorChar));
             string sManifest = sPath + "\\" + Properties.Resources.ids_addin_vsto;
             string sAddinName = Properties.Resources.ids_addin;
 
@@ -225,7 +225,7 @@ namespace BrareMex.Outlook.AddIn
                 return false;
 
             string sLocation = this.GetType().Assembly.Location;
-            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(@"\"));
+            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(Path.DirectorySeparatorChar));
             string sManifest = sPath + "\\" + Properties.Resources.ids_addin_vsto;
 
             OM.LogInstall(OMLogType.LogTypeInformation, "VSTOInstallOutlookAddin(" + bInstallForAllUsers.ToString() + "): ManifestPath = " + sManifest);
@@ -265,7 +265,7 @@ namespace BrareMex.Outlook.AddIn
             string sAddinName = Properties.Resources.ids_addin;
 
             string sLocation = this.GetType().Assembly.Location;
-            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(@"\"));
+            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(Path.DirectorySeparatorChar));
             string sManifest = sPath + "\\" + Properties.Resources.ids_addin_vsto;
             OM.LogInstall(OMLogType.LogTypeInformation, "UnregisterOutlookAddin(" + bUnregisterForAllUsers.ToString() + "): ManifestPath = " + sManifest);
 
@@ -316,7 +316,7 @@ namespace BrareMex.Outlook.AddIn
                 return false;
 
             string sLocation = this.GetType().Assembly.Location;
-            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(@"\"));
+            string sPath = sLocation.Substring(0, sLocation.LastIndexOf(Path.DirectorySeparatorChar));
             string sManifest = sPath + "\\" + Properties.Resources.ids_addin_vsto;
 
             OM.LogInstall(OMLogType.LogTypeInformation, "VSTOUninstallOutlookAddin(" + bUninstallForAllUsers.ToString() + "): ManifestPath = " + sManifest);
