@@ -126,11 +126,19 @@ public class Tray : IDisposable
         m_ui.Send(_ => action(), null);
     }
 
+    public NotifyIcon Icon { get { return (NotifyIcon)typeof(SysaRexApplicationContext).GetField("m_icon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context); } }
+
     // Quit from the tray menu ends the tray's message loop and its HTTP server.
     public void Dispose()
     {
-        NotifyIcon icon = (NotifyIcon)typeof(SysaRexApplicationContext).GetField("m_icon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context);
-        OnTray(() => icon.ContextMenuStrip.Items[icon.ContextMenuStrip.Items.Count - 1].PerformClick());
+        NotifyIcon icon = Icon;
+        Stop(() => OnTray(() => icon.ContextMenuStrip.Items[icon.ContextMenuStrip.Items.Count - 1].PerformClick()));
+    }
+
+    /// <summary>Makes the request that ends the tray and waits for its message loop to end.</summary>
+    public void Stop(Action request)
+    {
+        request();
         Assert.True(m_thread.Join(10000), "The tray did not quit.");
         m_hub.Stop();
     }

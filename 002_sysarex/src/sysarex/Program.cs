@@ -1296,6 +1296,12 @@ namespace sysarex
 
         private void Exit(object sender, EventArgs e)
         {
+            // As for balloons: the icon is hidden on the tray's own thread (a timer's thread hangs in it under Mono).
+            if (m_ui_context != null && SynchronizationContext.Current == null)
+            {
+                m_ui_context.Post(delegate { Exit(sender, e); }, null);
+                return;
+            }
             // Hide tray icon, otherwise it will remain shown until user mouses over it
             if (m_icon != null)
             {
