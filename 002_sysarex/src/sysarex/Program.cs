@@ -1296,7 +1296,8 @@ namespace sysarex
 
         private void Exit(object sender, EventArgs e)
         {
-            // As for balloons: the icon is hidden on the tray's own thread (a timer's thread hangs in it under Mono).
+            // As for balloons: the icon is hidden on the tray's own thread (from a timer's thread,
+            // Mono hangs in it).
             if (m_ui_context != null && SynchronizationContext.Current == null)
             {
                 m_ui_context.Post(delegate { Exit(sender, e); }, null);
