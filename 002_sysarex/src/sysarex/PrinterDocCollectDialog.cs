@@ -348,12 +348,8 @@ namespace sysarex
                 try
                 {
                     // Process.Start with a file path opens it by file association; a failure to
-                    // launch is ignored after the file has been written. Mono starts no file that is
-                    // not a program (Access denied): there the desktop's opener shows the PDF.
-                    if (Environment.OSVersion.Platform == PlatformID.Unix)
-                        Process.Start("xdg-open", "\"" + pdfpath + "\"");
-                    else
-                        Process.Start(pdfpath);
+                    // launch is ignored after the file has been written.
+                    Program.OpenDocument(pdfpath);
                 }
                 catch
                 {

@@ -1216,12 +1216,7 @@ namespace sysarex
         {
             try
             {
-                // Mono opens no file that is not a program (Access denied): there the desktop's
-                // opener shows the log.
-                if (Environment.OSVersion.Platform == PlatformID.Unix)
-                    System.Diagnostics.Process.Start("xdg-open", "\"" + m_log.LogPath() + "\"");
-                else
-                    System.Diagnostics.Process.Start(m_log.LogPath());
+                Program.OpenDocument(m_log.LogPath());
             }
             catch (Exception ex)
             {

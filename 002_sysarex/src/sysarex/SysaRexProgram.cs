@@ -14,6 +14,16 @@ namespace sysarex
             Application.Run(new SysaRexApplicationContext());
         }
 
+        /// <summary>Opens a document (the log, a job's PDF) in the desktop's viewer for its type.
+        /// Mono starts no file that is not a program (Access denied): there xdg-open does.</summary>
+        public static void OpenDocument(string path)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
+            else
+                System.Diagnostics.Process.Start(path);
+        }
+
         public static string GetLogonUsername()
         {
             return Environment.UserName;
