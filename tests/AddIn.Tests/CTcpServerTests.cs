@@ -42,5 +42,23 @@ namespace AddIn.Tests
             }
             Assert.True(stopped.Wait(5000));
         }
+
+        [Fact]
+        public void StoppedServerStartsAgain()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            CTcpServer server = new CTcpServer("127.0.0.1");
+            SemaphoreSlim started = new SemaphoreSlim(0), stopped = new SemaphoreSlim(0);
+            server.Started += (sender, e) => started.Release();
+            server.Stopped += (sender, e) => stopped.Release();
+            for (int run = 0; run < 2; run++)
+            {
+                server.StartServer();
+                Assert.True(started.Wait(5000));
+                server.StopServer();
+                Assert.True(stopped.Wait(5000));
+                Assert.False(server.IsBusy);
+            }
+        }
     }
 }

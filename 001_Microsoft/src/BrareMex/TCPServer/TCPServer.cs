@@ -112,26 +112,37 @@ namespace BrareMex.TCPServer
                         int i = 0;
                         data = "";
 
-                        TcpClient client = param.addinlistener.AcceptTcpClient();
-                        NetworkStream stream = client.GetStream();
-                        while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
+                        // A character split between two reads is decoded whole.
+                        Decoder decoder = Encoding.UTF8.GetDecoder();
+                        Char[] chars = new Char[Encoding.UTF8.GetMaxCharCount(CHUNKSIZE)];
+
+                        using (TcpClient client = param.addinlistener.AcceptTcpClient())
                         {
-                            data += Encoding.UTF8.GetString(bytes, 0, i);
+                            NetworkStream stream = client.GetStream();
+                            while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
+                            {
+                                data += new String(chars, 0, decoder.GetChars(bytes, 0, i, chars, 0));
+                            }
+                            // Handed on before the answer, which a client that has gone can't take.
+                            param.addintcpserver.SetTextReception(data);
+                            Byte[] ack = Encoding.UTF8.GetBytes("{ \"Status\": 0 }");
+                            stream.Write(ack, 0, ack.Length);
                         }
-                        Byte[] ack = Encoding.UTF8.GetBytes("{ \"Status\": 0 }");
-                        stream.Write(ack, 0, ack.Length);
-                        client.Close();
-                        param.addintcpserver.SetTextReception(data);
                     }
                     catch (SocketException e)
                     {
-                        if (e.SocketErrorCode == SocketError.Interrupted)
+                        if (e.SocketErrorCode == SocketError.Interrupted || param.addintcpserver.IsPendingCancellation)
                         {
                             break;
                         }
                     }
                     catch (Exception)
                     {
+                        // Accept fails for good once StopServer stopped the listener.
+                        if (param.addintcpserver.IsPendingCancellation)
+                        {
+                            break;
+                        }
                     }
                     // End loop
                 }
@@ -168,8 +179,8 @@ namespace BrareMex.TCPServer
             P.addinlistener = m_server;
 
             m_thread = new Thread(ThreadProc);
-            m_thread.Start(P);
             m_isRunning = true;
+            m_thread.Start(P);
         }
 
 
@@ -177,6 +188,7 @@ namespace BrareMex.TCPServer
         {
             if (m_isRunning == true)
             {
+                m_cancel_pending = true;
                 m_server.Stop();
             }
         }
@@ -248,6 +260,8 @@ namespace BrareMex.TCPServer
         public void SetServerStopped()
         {
             EventArgs eargs = new EventArgs();
+            m_isRunning = false;
+            m_cancel_pending = false;
 
             if (m_asyncOperation != null)
             {

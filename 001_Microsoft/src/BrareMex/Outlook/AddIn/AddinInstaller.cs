@@ -185,13 +185,13 @@ namespace BrareMex.Outlook.AddIn
                     HKeyLocalMachine = HKeyLocalMachine.OpenSubKey(@"Wow6432Node", true);
                 }
 
-                HKeyLocalMachine.CreateSubKey(@"Microsoft\Office\Outlook\Addins").DeleteSubKeyTree("BrareMexCTI.OutlookAddin");
+                HKeyLocalMachine.CreateSubKey(@"Microsoft\Office\Outlook\Addins").DeleteSubKeyTree("BrareMexCTI.OutlookAddin", false);
                 RegistryKey extensiontKey = HKeyLocalMachine.CreateSubKey(@"Microsoft\Exchange\Client\Extensions");
                 extensiontKey.SetValue("Outlook Setup Extension", "4.0;Outxxx.dll;7;000000000000000;0000000000;OutXXX");
-                extensiontKey.DeleteValue("BrareMex™ Voice Client");
-                extensiontKey.DeleteValue("BrareMex™ Faxoptionen");
-                extensiontKey.DeleteValue("prirozaFAX Extensions");
-                extensiontKey.DeleteValue("AdressErweiterung");
+                extensiontKey.DeleteValue("BrareMex™ Voice Client", false);
+                extensiontKey.DeleteValue("BrareMex™ Faxoptionen", false);
+                extensiontKey.DeleteValue("prirozaFAX Extensions", false);
+                extensiontKey.DeleteValue("AdressErweiterung", false);
 
                 OM.LogInstall(OMLogType.LogTypeInformation, "RegisterOutlookAddin(): Removed old extension keys from all users.");
             }
@@ -206,7 +206,7 @@ namespace BrareMex.Outlook.AddIn
             {
                 RegistryKey HKeyLocalMachine = Registry.CurrentUser.CreateSubKey(@"Software");
                 RegistryKey cctklKey = HKeyLocalMachine.CreateSubKey(@"Microsoft\Office\Outlook\Addins");
-                cctklKey.DeleteSubKeyTree("BrareMexCTI.OutlookAddin");
+                cctklKey.DeleteSubKeyTree("BrareMexCTI.OutlookAddin", false);
 
                 OM.LogInstall(OMLogType.LogTypeInformation, "RegisterOutlookAddin(): Removed old CTI keys from all users.");
             }
@@ -516,6 +516,7 @@ namespace BrareMex.Outlook.AddIn
                     modulKey = usersettingsKey.CreateSubKey(path);
                     modulKey.SetValue("Url", "file:///" + vstoPath.Replace(@"\", @"/"), RegistryValueKind.String);
                     modulKey.SetValue("PublicKey", RSA_PublicKey, RegistryValueKind.String);
+                    modulKey.Close();
 
                     //AddinList
                     path = @"CREATE\" + GetApplicationPath("outlookaddindonotdisable");

@@ -164,10 +164,12 @@ namespace BrareMex.Outlook.AddIn.Tools
         }
         /// <summary>
         /// Appends one recipient to the field string passed by reference, first adding ";" whenever
-        /// the string already holds an entry.
+        /// the string already holds an entry; a resolved recipient that adds no address takes the
+        /// ";" away again.
         /// </summary>
         private void AddRecipient(MSO.Recipient Recipient, ref string str)
         {
+            string previous = str;
             if (str != "")
             {
                 str = str + ";";
@@ -226,6 +228,10 @@ namespace BrareMex.Outlook.AddIn.Tools
                     // whole enumeration.
                     OM.Log(OMLogType.LogTypeError, " Error adding " + (name == null ? "<unknown>" : name));
                     OM.Log(OMLogType.LogTypeError, ex.Message);
+                }
+                if (str == previous + ";")
+                {
+                    str = previous;
                 }
             }
             else
