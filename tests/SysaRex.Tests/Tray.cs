@@ -100,17 +100,24 @@ public class Tray : IDisposable
     /// <summary>Posts a print job to the tray as the hub does and returns its job file's name.</summary>
     public string Print(string pdf, params string[] receivers)
     {
-        var job = new
+        return Print(pdf, receivers, job => { });
+    }
+
+    /// <summary>As Print, with the job's JSON changed first.</summary>
+    public string Print(string pdf, string[] receivers, Action<JObject> change)
+    {
+        JObject job = JObject.FromObject(new
         {
             Version = 1,
             FilePath = pdf,
             SourceFileName = Path.GetFileName(pdf),
             Cmd = new { Receiver = receivers, Pages = 1, Parts = 1, Parameters = new { Subject = "Test", UserName = "tester" } },
             Trace = new { EmbCmds = new { Receiver = receivers } }
-        };
+        });
+        change(job);
         using (HttpClient client = new HttpClient())
         {
-            client.PostAsync((string)LastRegistration["uri"], new StringContent(JsonConvert.SerializeObject(job), Encoding.UTF8, "application/json")).Wait();
+            client.PostAsync((string)LastRegistration["uri"], new StringContent(job.ToString(), Encoding.UTF8, "application/json")).Wait();
         }
         return Path.GetFileNameWithoutExtension(pdf) + ".job";
     }

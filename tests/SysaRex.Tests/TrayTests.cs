@@ -83,6 +83,54 @@ public class TrayTests
     }
 
     [Fact]
+    public void JobNamedAfterAPartOfAnotherIsQueuedToo()
+    {
+        string pdf = m_tray.NewPdf(), part = Path.Combine(m_tray.Folder, Path.GetFileName(pdf).Substring(1));
+        File.Copy(pdf, part);
+        string whole = m_tray.Print(pdf, "fax:1");
+        Tray.Until(() => m_tray.Job(whole) != null, "the first job");
+        string job = m_tray.Print(part, "fax:1");
+        Tray.Until(() => m_tray.Job(job)?.Processed == true, "the job named after a part of the first");
+    }
+
+    [Fact]
+    public void PdfWithoutExtensionIsQueuedUnderItsName()
+    {
+        // The queue folder's path has dots (~/.local, the tests' temporary home).
+        string pdf = m_tray.NewPdf(), bare = pdf.Substring(0, pdf.Length - 4);
+        File.Move(pdf, bare);
+        string job = m_tray.Print(bare, "fax:1");
+        Tray.Until(() => m_tray.Job(job)?.Processed == true, "the job to be processed");
+    }
+
+    [Fact]
+    public void JobTextIsReceivedWhole()
+    {
+        // Many chunks of the request's body end inside a three-byte character.
+        string subject = new string('€', 1000);
+        string job = m_tray.Print(m_tray.NewPdf(), new[] { "fax:1" }, j => j["Cmd"]["Parameters"]["Subject"] = subject);
+        Tray.Until(() => m_tray.Job(job) != null, "the job to be queued");
+        Assert.Equal(subject, m_tray.Job(job).Subject);
+    }
+
+    [Fact]
+    public void FailedSendingProgramDeletesNoFileOutsideTheQueueFolder()
+    {
+        string outside = m_tray.NewPdf(1, m_tray.Folder + ".."), program = m_tray.Context.GetCurrentPrintDestination().ExecutablePath;
+        File.Move(program, program + ".off");
+        try
+        {
+            string job = m_tray.Print(m_tray.NewPdf(), new[] { "fax:1" }, j => j["SourceFileName"] = "../" + Path.GetFileName(outside));
+            Tray.Until(() => m_tray.Job(job)?.Error == true, "the job to fail");
+        }
+        finally
+        {
+            File.Move(program + ".off", program);
+        }
+        Assert.True(File.Exists(outside));
+    }
+
+    [Fact]
     public void JobsOlderThanMaxDaysAreRemoved()
     {
         SysaRexJobModel old = OldJob(8), recent = OldJob(6);

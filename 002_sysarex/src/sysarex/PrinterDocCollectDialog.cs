@@ -202,13 +202,12 @@ namespace sysarex
             var appresmanager = Properties.Resources.ResourceManager;
             try
             {
-                return resmanager.GetString(ResourceId);
+                // GetString returns null for a key that the satellite set lacks.
+                return resmanager.GetString(ResourceId) ?? appresmanager.GetString(ResourceId);
             }
             catch
             {
-                // ResourceManager.GetString returns null for a missing key and throws only when
-                // the resource set itself cannot be found, so this fallback and the "<?>" text
-                // apply only to that throwing case.
+                // Thrown when the satellite resource set itself cannot be found.
                 try
                 {
                     return appresmanager.GetString(ResourceId);
@@ -332,7 +331,7 @@ namespace sysarex
             SysaRexJobModel model = GetFirstSelectedJobModel();
             if (model != null)
             {
-                var pdfpath = Path.Combine(filepath, model.AttachmentName);
+                var pdfpath = Path.Combine(filepath, FilenameHelper.GetFilename(model.AttachmentName));
 
                 // Attachment als PDF-Datei speichern
                 try

@@ -89,6 +89,8 @@ namespace sysarex
             {
                 MessageBox.Show(ex.Message, _res("ids_sqlite_error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Exit(null, null);
+                // No server, timer or icon without a queue: they would keep the program running.
+                return;
             }
             // Create a global event and an application-local event.
 
@@ -334,6 +336,10 @@ namespace sysarex
 
                 string DestinationFilepath = Program.GetLogonUserQueueFolder() + UniqueFilename + ".pdf";
                 int pages = MergePDFFiles(jobs, DestinationFilepath);
+                if (pages == 0)
+                {
+                    throw new InvalidOperationException("The collected documents cannot be merged.");
+                }
                 pjob.Cmd.Pages = pages;
                 pjob.Cmd.Parts = 1;
                 pjob.FilePath = DestinationFilepath;
@@ -551,7 +557,7 @@ namespace sysarex
         public void RemoveJobFiles(SysaRexJobModel job, bool allfiles)
         {
             string jobfilename = Program.GetLogonUserQueueFolder() + job.JobFileName;
-            string pdfname = Program.GetLogonUserQueueFolder() + job.AttachmentName;
+            string pdfname = Program.GetLogonUserQueueFolder() + FilenameHelper.GetFilename(job.AttachmentName);
             string oldpdfname = Program.GetLogonUserQueueFolder() + job.JobFileName.Substring(0, job.JobFileName.Length - 4) + ".pdf";
 
             m_log.Information(string.Format("RemoveJobFiles(): Removing job files."));
@@ -746,7 +752,7 @@ namespace sysarex
             // Retrieve from satellite assembly (primary resource).
             try
             {
-                return rm.GetString(ResourceId);
+                return rm.GetString(ResourceId) ?? rmdefault.GetString(ResourceId);
             }
             catch
             {
@@ -906,7 +912,7 @@ namespace sysarex
                     job.Errortext = "";
                     job.Error = false;
 
-                    if (ResultJobForm.Result != null)
+                    if (ResultJobForm != null && ResultJobForm.Result != null)
                     {
                         if (ResultJobForm.Result.ErrorCode != null)
                         {
@@ -983,7 +989,7 @@ namespace sysarex
         {
             string infotext= string.Format(_res("ids_infotext"), info);
             string jobtext = string.Format(_res("ids_jobprint"), infotext);
-            SetInfoText(infotext);
+            SetInfoText(jobtext);
         }
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace sysarex
 
             try
             {
-                return rm.GetString(ResourceId);
+                return rm.GetString(ResourceId) ?? default_resource_manager.GetString(ResourceId);
             }
             catch
             {

@@ -25,7 +25,7 @@ namespace sysarex
 
         public bool ExistJob(string JobFileName)
         {
-            var query = m_connection.Table<SysaRexJobModel>().Where(y => y.JobFileName.ToLower().Contains(JobFileName.ToLower()));
+            var query = m_connection.Table<SysaRexJobModel>().Where(y => y.JobFileName.ToLower() == JobFileName.ToLower());
 
             return(query.Count() > 0);
         }
@@ -129,7 +129,7 @@ namespace sysarex
             foreach(SysaRexJobModel job in jobs)
             {
                 String FileJobPath = Program.GetLogonUserQueueFolder() + job.JobFileName;
-                String FileAttachementPath = Program.GetLogonUserQueueFolder() + job.AttachmentName;
+                String FileAttachementPath = Program.GetLogonUserQueueFolder() + BrareMex.Tools.FilenameHelper.GetFilename(job.AttachmentName);
                 String FilePdfPath = Program.GetLogonUserQueueFolder() + job.JobFileName.Substring(0, job.JobFileName.Length - 4) + ".pdf";
 
                 try

@@ -220,9 +220,12 @@ namespace BrareMex.Tools
                             }
                             else
                             {
+                                // A character split between two chunks is decoded whole.
+                                Decoder decoder = request.ContentEncoding.GetDecoder();
+                                char[] chars = new char[request.ContentEncoding.GetMaxCharCount(CHUNKSIZE)];
                                 while ((text_stream_received_length = request.InputStream.Read(inData, 0, inData.Length)) != 0)
                                 {
-                                    receivedData += request.ContentEncoding.GetString(inData, 0, text_stream_received_length);
+                                    receivedData += new String(chars, 0, decoder.GetChars(inData, 0, text_stream_received_length, chars, 0));
                                 }
                             }
 
@@ -318,9 +321,9 @@ namespace BrareMex.Tools
             // Launch the server thread
             m_thread = new Thread(new ParameterizedThreadStart(ThreadProc));
 
-            m_thread.Start(p);
-
             m_isRunning = true;
+
+            m_thread.Start(p);
         }
 
         public void StopServer()

@@ -68,7 +68,7 @@ namespace BrareMex.Tools
                 }
                 else
                 {
-                    v = System.Convert.ToInt16(val);
+                    v = System.Convert.ToInt32(val);
                 }
             }
             catch
@@ -125,7 +125,7 @@ namespace BrareMex.Tools
                 val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, null);
                 if (val == null)
                 {
-                    v = null;
+                    v = DefaultValue;
                 }
                 else
                 {

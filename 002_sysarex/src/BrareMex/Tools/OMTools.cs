@@ -58,7 +58,8 @@ namespace BrareMex.Tools
 
             String path = Filename;
 
-            if (path.Contains("."))
+            // Only a dot in the file's own name starts an extension.
+            if (path.LastIndexOf('.') > path.LastIndexOfAny(new char[] { '\\', '/' }))
             {
 
                 String[] split = path.Split(new string[] { "." }, StringSplitOptions.None);
@@ -75,7 +76,7 @@ namespace BrareMex.Tools
 
             String path = Filename;
 
-            if (path.Contains("."))
+            if (path.LastIndexOf('.') > path.LastIndexOfAny(new char[] { '\\', '/' }))
             {
                 FullPathWithoutExtension = "";
 
