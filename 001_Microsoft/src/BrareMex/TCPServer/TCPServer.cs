@@ -108,9 +108,8 @@ namespace BrareMex.TCPServer
                 {
                     try
                     {
-                        String data;
+                        String data = "";
                         int i = 0;
-                        data = "";
 
                         // A character split between two reads is decoded whole.
                         Decoder decoder = Encoding.UTF8.GetDecoder();

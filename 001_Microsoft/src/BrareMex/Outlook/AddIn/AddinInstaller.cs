@@ -71,10 +71,9 @@ namespace BrareMex.Outlook.AddIn
                 SecurityPermission securityPermission = new SecurityPermission(PermissionState.Unrestricted);
                 securityPermission.Demand();
             }
-            catch (SecurityException sex)
+            catch (SecurityException)
             {
-                InstallException iex = new InstallException("You have insufficient privileges to register a trust relationship. Start Outlook and confirm the trust dialog to run the addin.");
-                throw iex;
+                throw new InstallException("You have insufficient privileges to register a trust relationship. Start Outlook and confirm the trust dialog to run the addin.");
             }
 
             if (bRegisterForAllUsers)
@@ -100,7 +99,7 @@ namespace BrareMex.Outlook.AddIn
         public override void Rollback(System.Collections.IDictionary savedState)
         {
             bool bRollBackForAllUsers = GetAllUsers();
-            OM.LogInstall(OMLogType.LogTypeInformation, string.Format("Rollback: RollBackForAllUsers = " + bRollBackForAllUsers.ToString()));
+            OM.LogInstall(OMLogType.LogTypeInformation, "Rollback: RollBackForAllUsers = " + bRollBackForAllUsers.ToString());
             UnregisterOutlookAddin(bRollBackForAllUsers);
             base.Rollback(savedState);
         }
@@ -109,7 +108,7 @@ namespace BrareMex.Outlook.AddIn
         public override void Uninstall(System.Collections.IDictionary savedState)
         {
             bool bUninstallForAllUsers = GetAllUsers();
-            OM.LogInstall(OMLogType.LogTypeInformation, string.Format("Uninstall: UninstallForAllUsers = " + bUninstallForAllUsers.ToString()));
+            OM.LogInstall(OMLogType.LogTypeInformation, "Uninstall: UninstallForAllUsers = " + bUninstallForAllUsers.ToString());
             UnregisterOutlookAddin(bUninstallForAllUsers);
             base.Uninstall(savedState);
         }
@@ -149,7 +148,7 @@ namespace BrareMex.Outlook.AddIn
                 // Create the addin's registry entries
                 try
                 {
-                    RegistryKey addinKey = HKeyCurrentUser.CreateSubKey(@"Microsoft\Office\Outlook\" + @"Addins").CreateSubKey(Properties.Resources.ids_addin);
+                    RegistryKey addinKey = HKeyCurrentUser.CreateSubKey(@"Microsoft\Office\Outlook\Addins").CreateSubKey(Properties.Resources.ids_addin);
                     addinKey.SetValue("Description", Properties.Resources.ids_description, RegistryValueKind.String);
                     addinKey.SetValue("FriendlyName", Properties.Resources.ids_description, RegistryValueKind.String);
                     addinKey.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
@@ -166,10 +165,10 @@ namespace BrareMex.Outlook.AddIn
                     // Register security options
                     HKeyCurrentUser.CreateSubKey(@"Microsoft\Office\" + m_outlook_ver + @"\Outlook\").CreateSubKey(@"Resiliency").CreateSubKey(@"DoNotDisableAddinList").SetValue(sAddinName, 1, RegistryValueKind.DWord);
                 }
-                catch (Exception sex)
+                catch (Exception e)
                 {
                     OM.LogInstall(OMLogType.LogTypeError, "RegisterOutlookAddin(): Cannot set security options for current user.");
-                    OM.LogInstall(OMLogType.LogTypeError, "RegisterOutlookAddin(): " + sex.Message);
+                    OM.LogInstall(OMLogType.LogTypeError, "RegisterOutlookAddin(): " + e.Message);
                 }
 
                 OM.LogInstall(OMLogType.LogTypeInformation, "RegisterOutlookAddin(): Successfully registered addin for the current user.");
@@ -186,12 +185,12 @@ namespace BrareMex.Outlook.AddIn
                 }
 
                 HKeyLocalMachine.CreateSubKey(@"Microsoft\Office\Outlook\Addins").DeleteSubKeyTree("BrareMexCTI.OutlookAddin", false);
-                RegistryKey extensiontKey = HKeyLocalMachine.CreateSubKey(@"Microsoft\Exchange\Client\Extensions");
-                extensiontKey.SetValue("Outlook Setup Extension", "4.0;Outxxx.dll;7;000000000000000;0000000000;OutXXX");
-                extensiontKey.DeleteValue("BrareMex™ Voice Client", false);
-                extensiontKey.DeleteValue("BrareMex™ Faxoptionen", false);
-                extensiontKey.DeleteValue("prirozaFAX Extensions", false);
-                extensiontKey.DeleteValue("AdressErweiterung", false);
+                RegistryKey extensionKey = HKeyLocalMachine.CreateSubKey(@"Microsoft\Exchange\Client\Extensions");
+                extensionKey.SetValue("Outlook Setup Extension", "4.0;Outxxx.dll;7;000000000000000;0000000000;OutXXX");
+                extensionKey.DeleteValue("BrareMex™ Voice Client", false);
+                extensionKey.DeleteValue("BrareMex™ Faxoptionen", false);
+                extensionKey.DeleteValue("prirozaFAX Extensions", false);
+                extensionKey.DeleteValue("AdressErweiterung", false);
 
                 OM.LogInstall(OMLogType.LogTypeInformation, "RegisterOutlookAddin(): Removed old extension keys from all users.");
             }
@@ -201,12 +200,12 @@ namespace BrareMex.Outlook.AddIn
                 OM.LogInstall(OMLogType.LogTypeWarning, "RegisterOutlookAddin(): " + e.Message);
             }
 
-            // Deinstall old CTI addin in all users
+            // Deinstall old CTI addin for the current user
             try
             {
-                RegistryKey HKeyLocalMachine = Registry.CurrentUser.CreateSubKey(@"Software");
-                RegistryKey cctklKey = HKeyLocalMachine.CreateSubKey(@"Microsoft\Office\Outlook\Addins");
-                cctklKey.DeleteSubKeyTree("BrareMexCTI.OutlookAddin", false);
+                RegistryKey HKeyCurrentUser = Registry.CurrentUser.CreateSubKey(@"Software");
+                RegistryKey addinsKey = HKeyCurrentUser.CreateSubKey(@"Microsoft\Office\Outlook\Addins");
+                addinsKey.DeleteSubKeyTree("BrareMexCTI.OutlookAddin", false);
 
                 OM.LogInstall(OMLogType.LogTypeInformation, "RegisterOutlookAddin(): Removed old CTI keys from all users.");
             }
@@ -504,7 +503,6 @@ namespace BrareMex.Outlook.AddIn
                     IncrementCounter(usersettingsKey);
 
                     //Outlook
-                    Properties.Settings settings = new Properties.Settings();
                     modulKey.SetValue("Description", Properties.Resources.ids_description, RegistryValueKind.String);
                     modulKey.SetValue("FriendlyName", Properties.Resources.ids_description, RegistryValueKind.String);
                     modulKey.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
@@ -528,16 +526,13 @@ namespace BrareMex.Outlook.AddIn
                     OM.LogInstall(OMLogType.LogTypeInformation, "GlobalRegisterAddIn(): Office 'UserSettings' key does not exist. Trying HKLM/Software/Microsoft/Outlook/Addin");
                     try
                     {
-                        RegistryKey HKLMSoftware = null;
-                        HKLMSoftware = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
+                        RegistryKey HKLMSoftware = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
                         if (!m_outlook_x64)
                         {
                             HKLMSoftware = HKLMSoftware.OpenSubKey(@"Wow6432Node", true);
                         }
-                        RegistryKey hAddinsKey = HKLMSoftware.CreateSubKey(@"Microsoft\Office\Outlook\" + @"Addins");
+                        RegistryKey hAddinsKey = HKLMSoftware.CreateSubKey(@"Microsoft\Office\Outlook\Addins");
                         RegistryKey addinKey = hAddinsKey.CreateSubKey(addInName);
-                        Properties.Settings settings = new Properties.Settings();
-
                         addinKey.SetValue("Description", Properties.Resources.ids_description, RegistryValueKind.String);
                         addinKey.SetValue("FriendlyName", Properties.Resources.ids_description, RegistryValueKind.String);
                         addinKey.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
@@ -642,13 +637,12 @@ namespace BrareMex.Outlook.AddIn
             //OLD
             try
             {
-                RegistryKey HKLMSoftware = null;
-                HKLMSoftware = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
+                RegistryKey HKLMSoftware = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
                 if (!m_outlook_x64)
                 {
                     HKLMSoftware = HKLMSoftware.OpenSubKey(@"Wow6432Node", true);
                 }
-                HKLMSoftware.CreateSubKey(@"Microsoft\Office\Outlook\" + @"Addins").DeleteSubKey(addInName);
+                HKLMSoftware.CreateSubKey(@"Microsoft\Office\Outlook\Addins").DeleteSubKey(addInName);
                 OM.LogInstall(OMLogType.LogTypeInformation, "GlobalUnRegisterAddIn(" + addInName + "): deleted from HKLM/Outlook/Addin");
             }
             catch (Exception error)

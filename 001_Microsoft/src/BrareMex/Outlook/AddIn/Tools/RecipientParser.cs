@@ -433,8 +433,7 @@ namespace BrareMex.Outlook.AddIn.Tools
             RegistryConfig reg = new RegistryConfig();
             string[] sms_starts = reg.GetValue(RegistryConfig.AddrExtSmsStarts, "").Split(tmps, StringSplitOptions.RemoveEmptyEntries);
 
-            string number_plus;
-            number_plus = Canonize(Address);
+            string number_plus = Canonize(Address);
 
             foreach (string start in sms_starts)
             {

@@ -116,7 +116,7 @@ namespace BrareMex.Outlook.AddIn.Tools
         /// Key used by every getter and setter of this instance; the parameterless constructor
         /// keeps the per-user path.
         /// </summary>
-        private string m_location = @"HKEY_CURRENT_USER\Software\Priroza\OutlookAddin";
+        private string m_location = REG_CONFIG;
         #endregion
 
         public RegistryConfig()
@@ -226,8 +226,7 @@ namespace BrareMex.Outlook.AddIn.Tools
             {
                 tmp = REG_GLOBAL_CONFIG;
             }
-            object value;
-            value = Registry.GetValue(tmp, Key, null);
+            object value = Registry.GetValue(tmp, Key, null);
             if (value == null)
             {
                 return false;
@@ -272,8 +271,7 @@ namespace BrareMex.Outlook.AddIn.Tools
             int value = 0;
             try
             {
-                string str = "0";
-                str = (string)Registry.GetValue(m_location, Keyname, DefaultValue.ToString());
+                string str = (string)Registry.GetValue(m_location, Keyname, DefaultValue.ToString());
                 if (str == null)
                 {
                     value = DefaultValue;
@@ -301,8 +299,7 @@ namespace BrareMex.Outlook.AddIn.Tools
 
             try
             {
-                string str = "0";
-                str = (string)Registry.GetValue(m_location, Keyname, DefaultValue.ToString());
+                string str = (string)Registry.GetValue(m_location, Keyname, DefaultValue.ToString());
                 if (str == null)
                 {
                     value = DefaultValue;
@@ -341,8 +338,7 @@ namespace BrareMex.Outlook.AddIn.Tools
             string[] tmp = null;
             try
             {
-                string str = "";
-                str = (string)Registry.GetValue(m_location, Keyname, null);
+                string str = (string)Registry.GetValue(m_location, Keyname, null);
                 if (str == null)
                 {
                     tmp = null;
