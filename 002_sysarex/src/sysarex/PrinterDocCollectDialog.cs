@@ -29,7 +29,7 @@ namespace sysarex
         /// </summary>
         protected SysaRexQueue m_omtrayqueue;
         /// <summary>
-        /// Die aktuell ausgewhte BrareMex-Software
+        /// Die aktuell ausgewählte BrareMex-Software
         /// </summary>
         protected BrareMexToolStripItem m_current_mode;
         /// <summary>
@@ -110,9 +110,9 @@ namespace sysarex
         private Point FixPosition(Point location)
         {
             Point pos = location;
-            // Fenstergre holen
+            // Fenstergröße holen
             Rectangle win = Bounds;
-            // Bildschirmgre holen
+            // Bildschirmgröße holen
             Rectangle screen = Screen.FromControl(this).Bounds;
             // Position anpassen
             if (location.X > screen.Width - win.Width)
@@ -346,8 +346,8 @@ namespace sysarex
                 }
                 try
                 {
-                    // Process.Start with a file path opens it by file association; a failure to
-                    // launch is ignored after the file has been written.
+                    // OpenDocument hands the file to the viewer for its type; a failure to launch
+                    // is ignored after the file has been written.
                     Program.OpenDocument(pdfpath);
                 }
                 catch
@@ -535,7 +535,7 @@ namespace sysarex
         /// Example: the row at index 2 is removed and reinserted at 1, then all orderings are
         /// rewritten.
         /// </summary>
-        void OnDcumentUp(object sender, EventArgs e)
+        void OnDocumentUp(object sender, EventArgs e)
         {
             SysaRexCollectListViewItem itm = m_queue_list.SelectedItems[0] as SysaRexCollectListViewItem;
             if (itm == null)
@@ -744,7 +744,7 @@ namespace sysarex
             // 
             resources.ApplyResources(this.m_mainmenu_up, "m_mainmenu_up");
             this.m_mainmenu_up.Name = "m_mainmenu_up";
-            this.m_mainmenu_up.Click += new System.EventHandler(this.OnDcumentUp);
+            this.m_mainmenu_up.Click += new System.EventHandler(this.OnDocumentUp);
             // 
             // m_mainmenu_down
             // 
@@ -867,7 +867,7 @@ namespace sysarex
             resources.ApplyResources(this.m_menu_up, "m_menu_up");
             this.m_menu_up.Image = global::sysarex.Properties.Resources.up_16;
             this.m_menu_up.Name = "m_menu_up";
-            this.m_menu_up.Click += new System.EventHandler(this.OnDcumentUp);
+            this.m_menu_up.Click += new System.EventHandler(this.OnDocumentUp);
             // 
             // m_menu_down
             // 
@@ -993,7 +993,7 @@ namespace sysarex
             this.m_toolstrip_up.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             this.m_toolstrip_up.Image = global::sysarex.Properties.Resources.up_16;
             this.m_toolstrip_up.Name = "m_toolstrip_up";
-            this.m_toolstrip_up.Click += new System.EventHandler(this.OnDcumentUp);
+            this.m_toolstrip_up.Click += new System.EventHandler(this.OnDocumentUp);
             // 
             // m_toolstrip_down
             // 

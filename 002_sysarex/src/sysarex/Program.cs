@@ -199,14 +199,12 @@ namespace sysarex
             OMRegistryConfig rc = new OMRegistryConfig("FaxClient");
             string guid = rc.GetValue("CollectionGuid", Guid.NewGuid().ToString());
             System.ComponentModel.GuidConverter converter = new System.ComponentModel.GuidConverter();
-            Guid nguid = (Guid)converter.ConvertFromString(guid);
-            m_current_collect_guid = nguid;
+            m_current_collect_guid = (Guid)converter.ConvertFromString(guid);
         }
 
         private void CreateNewCollectGuid()
         {
-            Guid nguid = Guid.NewGuid();
-            m_current_collect_guid = nguid;
+            m_current_collect_guid = Guid.NewGuid();
             SaveCollectGuidToConfig();
         }
 
@@ -297,11 +295,11 @@ namespace sysarex
         {
             if (global)
             {
-                m_log.Information(string.Format("OnProcessJobViaTimer(): Global exit request from outside detected."));
+                m_log.Information("OnProcessJobViaTimer(): Global exit request from outside detected.");
             }
             else
             {
-                m_log.Information(string.Format("OnProcessJobViaTimer(): Exit request from outside detected."));
+                m_log.Information("OnProcessJobViaTimer(): Exit request from outside detected.");
             }
             ShowBalloonText(_res("ids_maintenance"), _res("ids_maintenance_stop"), ToolTipIcon.Warning);
             System.Threading.Thread.Sleep(1000);
@@ -408,11 +406,7 @@ namespace sysarex
 
         private void SetAddressesToJobJson(string Addresses, ref PrinterhubJob JobData)
         {
-            JobData.Cmd.Receiver = new List<string>();
-            JobData.Cmd.Receiver.Clear();
             JobData.Cmd.Receiver = SplitReceiverList(Addresses);
-            JobData.Trace.EmbCmds.Receiver = new List<string>();
-            JobData.Trace.EmbCmds.Receiver.Clear();
             JobData.Trace.EmbCmds.Receiver = SplitReceiverList(Addresses);
         }
 
@@ -525,7 +519,7 @@ namespace sysarex
             string jobfilename = Program.GetLogonUserQueueFolder() + job.JobFileName;
             string attachmentfilename = FilenameHelper.GetFullPathWithoutExtension(jobfilename) + "." + FilenameHelper.GetExtension(job.AttachmentName);
 
-            m_log.Information(string.Format("CreateJobFiles(): Creating job files."));
+            m_log.Information("CreateJobFiles(): Creating job files.");
             if (!File.Exists(jobfilename))
             {
                 try
@@ -560,7 +554,7 @@ namespace sysarex
             string pdfname = Program.GetLogonUserQueueFolder() + FilenameHelper.GetFilename(job.AttachmentName);
             string oldpdfname = Program.GetLogonUserQueueFolder() + job.JobFileName.Substring(0, job.JobFileName.Length - 4) + ".pdf";
 
-            m_log.Information(string.Format("RemoveJobFiles(): Removing job files."));
+            m_log.Information("RemoveJobFiles(): Removing job files.");
             try
             {
                 File.Delete(jobfilename);
@@ -597,8 +591,7 @@ namespace sysarex
             try
             {
                 string jobdata = File.ReadAllText(JobfilePath);
-                PrinterhubJob pjob = new PrinterhubJob();
-                pjob = Newtonsoft.Json.JsonConvert.DeserializeObject<PrinterhubJob>(jobdata);
+                PrinterhubJob pjob = Newtonsoft.Json.JsonConvert.DeserializeObject<PrinterhubJob>(jobdata);
                 return pjob;
             }
             catch
@@ -668,7 +661,7 @@ namespace sysarex
 
         private string GetDisplayModeName(string FileConfigModeAttributeName, string DefaultName)
         {
-            string DispalyName = DefaultName;
+            string DisplayName = DefaultName;
             if (FileConfigModeAttributeName == "outlook")
             {
                 return _res("ids_menu_outlook");
@@ -681,7 +674,7 @@ namespace sysarex
             {
                 return _res("ids_menu_notes");
             }
-            return DispalyName;
+            return DisplayName;
         }
         private string GetCurrentModeName()
         {
@@ -811,8 +804,7 @@ namespace sysarex
                 m_log.Information("ProcessPrintData(): Processing print data.");
 
                 // Save json data into queue path in json file format.
-                PrinterhubJob pjob = new PrinterhubJob();
-                pjob = Newtonsoft.Json.JsonConvert.DeserializeObject<PrinterhubJob>(JsonPrintData);
+                PrinterhubJob pjob = Newtonsoft.Json.JsonConvert.DeserializeObject<PrinterhubJob>(JsonPrintData);
                 if (!IsInsideQueueFolder(pjob.FilePath))
                 {
                     throw new InvalidOperationException(string.Format("The file path '{0}' is not inside the queue folder.", pjob.FilePath));
@@ -894,16 +886,16 @@ namespace sysarex
 
                     // The executable to be started is in the client directory.
                     string jobfilepath = Program.GetLogonUserQueueFolder() + job.JobFileName;
-                    Process fmailsend = new Process();
-                    fmailsend.StartInfo.FileName = activeprinter.ExecutablePath;
-                    fmailsend.StartInfo.Arguments = "\"" + jobfilepath + "\"";
+                    Process sendprogram = new Process();
+                    sendprogram.StartInfo.FileName = activeprinter.ExecutablePath;
+                    sendprogram.StartInfo.Arguments = "\"" + jobfilepath + "\"";
 
-                    m_log.Information(string.Format("ProcessPrintData(): Arguments: '{0}'", fmailsend.StartInfo.Arguments));
-                    m_log.Information(string.Format("ProcessPrintData(): Start ..."));
-                    fmailsend.Start();
-                    fmailsend.WaitForExit();
-                    m_log.Information(string.Format("ProcessPrintData(): Process ended."));
-                    PrinterhubJob ResultJobForm = GetDataFromJobFile(jobfilepath);
+                    m_log.Information(string.Format("ProcessPrintData(): Arguments: '{0}'", sendprogram.StartInfo.Arguments));
+                    m_log.Information("ProcessPrintData(): Start ...");
+                    sendprogram.Start();
+                    sendprogram.WaitForExit();
+                    m_log.Information("ProcessPrintData(): Process ended.");
+                    PrinterhubJob ResultJob = GetDataFromJobFile(jobfilepath);
                     // This marks that the job is transferred to the 3rd party application, and that the
                     // 3rd party application is responsible for possible errors while processing the job.
                     // Must be done also when the job result is an error.
@@ -912,15 +904,15 @@ namespace sysarex
                     job.Errortext = "";
                     job.Error = false;
 
-                    if (ResultJobForm != null && ResultJobForm.Result != null)
+                    if (ResultJob != null && ResultJob.Result != null)
                     {
-                        if (ResultJobForm.Result.ErrorCode != null)
+                        if (ResultJob.Result.ErrorCode != null)
                         {
-                            if (ResultJobForm.Result.ErrorCode != 0)
+                            if (ResultJob.Result.ErrorCode != 0)
                             {
                                 job.Error = true;
-                                job.Errortext = ResultJobForm.Result.ErrorText;
-                                m_log.Error(string.Format("ProcessPrintData(): Processing the external program failed."));
+                                job.Errortext = ResultJob.Result.ErrorText;
+                                m_log.Error("ProcessPrintData(): Processing the external program failed.");
                                 m_log.Error(string.Format("ProcessPrintData(): {0}", job.Errortext));
                                 ShowBalloonText(_res("ids_balloon_error"), _res("ids_balloon_error_common"), ToolTipIcon.Error);
                             }
@@ -944,7 +936,7 @@ namespace sysarex
                 }
                 catch (Exception ex)
                 {
-                    m_log.Error(string.Format("ProcessPrintData(): Processing the external program failed."));
+                    m_log.Error("ProcessPrintData(): Processing the external program failed.");
                     m_log.Error(string.Format("ProcessPrintData(): {0}", ex.Message));
                     job.Error = true;
                     job.Errortext = _res("ids_balloon_error_program_failed");
@@ -1088,7 +1080,7 @@ namespace sysarex
         private List<BrareMexToolStripItem> CreateBrareMexItemList()
         {
             SysaRexFileCfg cfg = m_fileconfig.ReadData();
-            m_log.Information(string.Format("CreateBrareMexItemList(): Creating print target items."));
+            m_log.Information("CreateBrareMexItemList(): Creating print target items.");
             List<BrareMexToolStripItem> items = new List<BrareMexToolStripItem>();
             {
                 bool CheckedValue = false;
@@ -1101,12 +1093,12 @@ namespace sysarex
                         new EventHandler(BrareMexItemClick), CheckedValue));
                     if (CheckedValue)
                     {
-                        m_log.Information(string.Format("CreateBrareMexItemList(): Outlook is the selected value."));
+                        m_log.Information("CreateBrareMexItemList(): Outlook is the selected value.");
                     }
                 }
                 else
                 {
-                    m_log.Information(string.Format("CreateBrareMexItemList(): Outlook target is not visible."));
+                    m_log.Information("CreateBrareMexItemList(): Outlook target is not visible.");
                 }
                 if (cfg.MenuItemsConfiguration.WebclientVisible)
                 {
@@ -1116,12 +1108,12 @@ namespace sysarex
                         new EventHandler(BrareMexItemClick), CheckedValue));
                     if (CheckedValue)
                     {
-                        m_log.Information(string.Format("CreateBrareMexItemList(): Webclient target is the selected value."));
+                        m_log.Information("CreateBrareMexItemList(): Webclient target is the selected value.");
                     }
                 }
                 else
                 {
-                    m_log.Information(string.Format("CreateBrareMexItemList(): Webclient target is not visible."));
+                    m_log.Information("CreateBrareMexItemList(): Webclient target is not visible.");
                 }
                 if (cfg.MenuItemsConfiguration.NotesVisible)
                 {
@@ -1130,12 +1122,12 @@ namespace sysarex
                         new EventHandler(BrareMexItemClick), CheckedValue));
                     if (CheckedValue)
                     {
-                        m_log.Information(string.Format("CreateBrareMexItemList(): Notes target is the selected value."));
+                        m_log.Information("CreateBrareMexItemList(): Notes target is the selected value.");
                     }
                 }
                 else
                 {
-                    m_log.Information(string.Format("CreateBrareMexItemList(): Notes target is not visible."));
+                    m_log.Information("CreateBrareMexItemList(): Notes target is not visible.");
                 }
                 if (cfg.MenuItemsConfiguration.CustomItems != null)
                 {
@@ -1159,10 +1151,10 @@ namespace sysarex
         {
             try
             {
-                m_log.Information(string.Format("saveCurrentPrintDestination(): Saving the current configuration."));
+                m_log.Information("saveCurrentPrintDestination(): Saving the current configuration.");
                 BrareMexToolStripItem CurrentItem = GetCurrentPrintDestination();
                 m_log.Information(string.Format("saveCurrentPrintDestination(): Current item: " + CurrentItem.Name));
-                m_log.Information(string.Format("saveCurrentPrintDestination(): Saving configuration to file."));
+                m_log.Information("saveCurrentPrintDestination(): Saving configuration to file.");
                 m_fileconfig.SaveCurrentMode(CurrentItem.FileConfigModeAttributeName);
                 return true;
             }

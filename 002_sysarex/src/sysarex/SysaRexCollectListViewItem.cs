@@ -93,15 +93,15 @@ namespace sysarex
             }
 
             string size = "";
-            long jobsize = (long)m_sysarex_job.Attachment.Length;
+            long jobsize = m_sysarex_job.Attachment.Length;
 
             if (jobsize == 0)
             {
-                size = string.Format("0 Bytes");
+                size = "0 Bytes";
             }
             else if (jobsize == 1)
             {
-                size = string.Format("1 Byte");
+                size = "1 Byte";
             }
             else if (jobsize < 1000)
             {
@@ -121,7 +121,7 @@ namespace sysarex
                 }
                 catch
                 {
-                    size = string.Format("---");
+                    size = "---";
                 }
             }
             return size;

@@ -53,8 +53,8 @@ namespace sysarex
         public bool RemoveJob(String JobFileName)
         {
             
-            var deletetiem = m_connection.Table<SysaRexJobModel>().Where(y => String.Compare(y.JobFileName, JobFileName, true)==0);
-            int count=deletetiem.Delete();
+            var deleteitems = m_connection.Table<SysaRexJobModel>().Where(y => String.Compare(y.JobFileName, JobFileName, true)==0);
+            int count=deleteitems.Delete();
             return (count > 0);
         }
         public bool RemoveJob(SysaRexJobModel Job)
@@ -70,7 +70,7 @@ namespace sysarex
             job.CollectedAndMerged=false;
             m_connection.Update(job);
         }
-        public void RestoredJob(SysaRexJobModel job)
+        public void RestoreJob(SysaRexJobModel job)
         {
 
             job.Deleted = false;
@@ -129,7 +129,7 @@ namespace sysarex
             foreach(SysaRexJobModel job in jobs)
             {
                 String FileJobPath = Program.GetLogonUserQueueFolder() + job.JobFileName;
-                String FileAttachementPath = Program.GetLogonUserQueueFolder() + BrareMex.Tools.FilenameHelper.GetFilename(job.AttachmentName);
+                String FileAttachmentPath = Program.GetLogonUserQueueFolder() + BrareMex.Tools.FilenameHelper.GetFilename(job.AttachmentName);
                 String FilePdfPath = Program.GetLogonUserQueueFolder() + job.JobFileName.Substring(0, job.JobFileName.Length - 4) + ".pdf";
 
                 try
@@ -139,7 +139,7 @@ namespace sysarex
                 catch { }
                 try
                 {
-                    System.IO.File.Delete(FileAttachementPath);
+                    System.IO.File.Delete(FileAttachmentPath);
                 }
                 catch { }
                 try

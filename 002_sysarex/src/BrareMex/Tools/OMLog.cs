@@ -79,8 +79,7 @@ namespace BrareMex.Tools
                         default: typeString = "INFORMATION: "; break;
                     }
 
-                    String logString = "";
-                    logString = timeStampString;
+                    String logString = timeStampString;
                     logString += typeString;
                     logString += LogString;
 

@@ -60,8 +60,7 @@ namespace BrareMex.Tools
 
             try
             {
-                String val = "0";
-                val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, DefaultValue.ToString());
+                String val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, DefaultValue.ToString());
                 if (val == null)
                 {
                     v = DefaultValue;
@@ -85,8 +84,7 @@ namespace BrareMex.Tools
 
             try
             {
-                String val = "0";
-                val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, DefaultValue.ToString());
+                String val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, DefaultValue.ToString());
                 if (val == null)
                 {
                     v = DefaultValue;
@@ -121,8 +119,7 @@ namespace BrareMex.Tools
 
             try
             {
-                String val = "";
-                val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, null);
+                String val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, null);
                 if (val == null)
                 {
                     v = DefaultValue;
@@ -243,8 +240,7 @@ namespace BrareMex.Tools
 
             try
             {
-                String val = "";
-                val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, null);
+                String val = (System.String)Microsoft.Win32.Registry.GetValue(GetLocation(), Keyname, null);
                 if (val == null)
                 {
                     p = DefaultValue;

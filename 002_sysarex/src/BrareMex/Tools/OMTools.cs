@@ -56,13 +56,11 @@ namespace BrareMex.Tools
         {
             String Extension = "";
 
-            String path = Filename;
-
             // Only a dot in the file's own name starts an extension.
-            if (path.LastIndexOf('.') > path.LastIndexOfAny(new char[] { '\\', '/' }))
+            if (Filename.LastIndexOf('.') > Filename.LastIndexOfAny(new char[] { '\\', '/' }))
             {
 
-                String[] split = path.Split(new string[] { "." }, StringSplitOptions.None);
+                String[] split = Filename.Split(new string[] { "." }, StringSplitOptions.None);
 
                 return split[split.Length - 1];
             }
@@ -74,13 +72,11 @@ namespace BrareMex.Tools
         {
             String FullPathWithoutExtension = Filename;
 
-            String path = Filename;
-
-            if (path.LastIndexOf('.') > path.LastIndexOfAny(new char[] { '\\', '/' }))
+            if (Filename.LastIndexOf('.') > Filename.LastIndexOfAny(new char[] { '\\', '/' }))
             {
                 FullPathWithoutExtension = "";
 
-                String[] split = path.Split(new string[] { "." }, StringSplitOptions.None);
+                String[] split = Filename.Split(new string[] { "." }, StringSplitOptions.None);
 
                 for (int i = 0; i < split.Length - 1; i++)
                 {
@@ -98,15 +94,13 @@ namespace BrareMex.Tools
 
         public static String GetFilename(String Filename)
         {
-            String FilenameString = "";
-
             // 1. get filename without extension
             // 2. get extension
 
             String Name = GetFilenameWithoutExtension(Filename);
             String Ext = GetExtension(Filename);
 
-            FilenameString = Name;
+            String FilenameString = Name;
 
             if (Ext != "")
             {
@@ -119,8 +113,6 @@ namespace BrareMex.Tools
 
         public static String GetFilenameWithoutExtension(String Filename)
         {
-            String FilenameWithoutExtension = "";
-
             String path = GetFullPathWithoutExtension(Filename);
 
             // A path on Mono has slashes.
@@ -131,21 +123,16 @@ namespace BrareMex.Tools
                 return split[split.Length - 1];
             }
 
-
-            FilenameWithoutExtension = path;
-
-            return FilenameWithoutExtension;
+            return path;
         }
 
         public static String GetPath(String Filename)
         {
             String Path = "";
 
-            String path = Filename;
-
-            if (path.Contains("\\"))
+            if (Filename.Contains("\\"))
             {
-                String[] split = path.Split(new string[] { "\\" }, StringSplitOptions.None);
+                String[] split = Filename.Split(new string[] { "\\" }, StringSplitOptions.None);
 
                 for(int i = 0; i < split.Length - 1; i++)
                 {
