@@ -467,7 +467,6 @@ namespace sysarex
 
         private int MergePDFFiles(List<SysaRexJobModel> jobs, string DestinationFilepath)
         {
-            int pagecount = 0;
             try
             {
                 if (jobs.Count == 1)
